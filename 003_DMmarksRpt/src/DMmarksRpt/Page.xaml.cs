@@ -86,7 +86,7 @@ namespace DMmarksRpt
                 return;
             }
 
-            byte[] key = Hashing.GetHashKey("YOUR_ENCRYPTION_PASSPHRASE");
+            byte[] key = Hashing.GetHashKey("DATA_FILE_PASSPHRASE_PLACEHOLDER");
 
             try
             {

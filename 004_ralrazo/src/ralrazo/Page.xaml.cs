@@ -125,7 +125,7 @@ namespace ralrazo {
             tb3.Text = "Instructor:  ";
             tb5.Text = (doc.Element("smarks").Element("ttls").Elements("ttl")).ElementAt(0).Value;
             if (xrec.tt == "t1") {
-                tb5.Text = (doc.Element("smarks").Element("ttls").Elements("ttl")).ElementAt(0).Value.Substring(0, 10) + ":  ";
+                tb5.Text = (doc.Element("smarks").Element("ttls").Elements("ttl")).ElementAt(0).Value + ":  ";
             }
             else if (xrec.tt == "t2") {
                 tb5.Text = (doc.Element("smarks").Element("ttls").Elements("ttl")).ElementAt(1).Value + ":  ";
@@ -897,7 +897,7 @@ namespace ralrazo {
         #region wc_DownloadStringCompleted
 
         private void wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e) {
-            byte[] key = Hashing.GetHashKey("<decryption-passphrase>");
+            byte[] key = Hashing.GetHashKey("DATA_FILE_PASSPHRASE_PLACEHOLDER");
 
             gr.Margin = new Thickness(20, 0, 0, 0);
             try {

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace DMrdet
+{
+    public partial class DMmdet : UserControl
+    {
+        public DMmdet()
+        {
+            InitializeComponent();
+        }
+    }
+}

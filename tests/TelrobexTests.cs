@@ -1,0 +1,68 @@
+using Xunit;
+
+namespace DMsite.Tests;
+
+public sealed class TelrobexTests : IDisposable
+{
+    const string Xml = "<main><title>Jane Doe</title></main>";
+    readonly string dir = Directory.CreateTempSubdirectory("telrobex-").FullName;
+    static readonly string Tool = Site.Dll("001_part/src", "telrobex");
+
+    string Telrobex(params string[] args) => Site.Run(Tool, dir, null, null, args);
+    string Read(string name) => File.Exists(Path.Combine(dir, name)) ? File.ReadAllText(Path.Combine(dir, name)) : null;
+
+    [Theory]
+    [InlineData("5", "DMmain.txt")]
+    [InlineData("4", "bwteach.txt")]
+    public void Encrypts_the_file_into_the_call_types_file_in_the_current_folder(string callType, string written)
+    {
+        File.WriteAllText(Path.Combine(dir, "data.xml"), Xml);
+        Telrobex("data.xml", "1", "2", "3", callType, "secret");
+        string encrypted = Read(written);
+        Assert.NotNull(encrypted);
+        Assert.DoesNotContain("Jane", encrypted);
+        Assert.Equal(Xml, Decrypt(encrypted, "secret"));
+    }
+
+    [Fact]
+    public void Decrypts_with_done_and_uses_the_default_passphrase_when_none_is_given()
+    {
+        File.WriteAllText(Path.Combine(dir, "data.xml"), Xml);
+        Telrobex("data.xml", "1", "2", "3", "5");
+        Assert.Equal(Xml, Decrypt(Read("DMmain.txt"), "DEFAULT_PASSPHRASE_PLACEHOLDER"));
+    }
+
+    [Theory]
+    [InlineData("data.xml", "1", "2", "3")]
+    [InlineData("data.xml", "1", "2", "4", "5")]
+    [InlineData("data.xml", "1", "2", "3", "6")]
+    public void Does_nothing_when_the_arguments_are_too_few_or_not_1_2_3_and_4_or_5(params string[] args)
+    {
+        File.WriteAllText(Path.Combine(dir, "data.xml"), Xml);
+        Telrobex(args);
+        Assert.Empty(Directory.GetFiles(dir, "*.txt"));
+    }
+
+    [Fact]
+    public void A_wrong_passphrase_writes_nothing()
+    {
+        File.WriteAllText(Path.Combine(dir, "data.xml"), Xml);
+        Telrobex("data.xml", "1", "2", "3", "5", "secret");
+        string encrypted = Read("DMmain.txt");
+        File.Move(Path.Combine(dir, "DMmain.txt"), Path.Combine(dir, "enc.data"));
+        Telrobex("enc.data", "1", "2", "3", "5", "wrong", "done");
+        Assert.Null(Read("DMmain.txt"));
+        Assert.Equal(Xml, Decrypt(encrypted, "secret"));
+    }
+
+    // Decrypts through telrobex itself: FILE 1 2 3 5 PASSPHRASE done.
+    string Decrypt(string encrypted, string passphrase)
+    {
+        File.WriteAllText(Path.Combine(dir, "enc.data"), encrypted);
+        File.Delete(Path.Combine(dir, "DMmain.txt"));
+        Telrobex("enc.data", "1", "2", "3", "5", passphrase, "done");
+        return Read("DMmain.txt");
+    }
+
+    public void Dispose() => Directory.Delete(dir, true);
+}
