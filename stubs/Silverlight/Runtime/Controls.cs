@@ -138,24 +138,8 @@ namespace System.Windows.Controls
         internal override double ContentHeight() { return (content as FrameworkElement)?.LaidOutHeight() ?? 0; }
     }
 
-    public class UserControl : Control
+    public class UserControl : ContentControl
     {
-        private UIElement content;
-
-        internal UIElement Content
-        {
-            get { return content; }
-            set { content = value; Adopt(value); }
-        }
-
-        internal override IEnumerable<UIElement> VisualChildren
-        {
-            get { return content == null ? Enumerable.Empty<UIElement>() : new[] { content }; }
-        }
-
-        internal override void AddContent(object child) { Content = (UIElement)child; }
-
-        internal override double ContentHeight() { return (content as FrameworkElement)?.LaidOutHeight() ?? 0; }
     }
 
     public class Button : ButtonBase
