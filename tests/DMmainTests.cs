@@ -132,7 +132,7 @@ public class DMmainTests(Site site)
     {
         site.Login(site.NewBrowser(), "jsmith", "apple");
         site.Login(browser, "jdoe", "teach123");
-        string[] lines = Main("click vlog", "show", "click vlexit", "show vlogt", "show");
+        string[] lines = Main("click vlog", "show", "click vlexit", "show");
         string log = lines.First(l => l.StartsWith("vlogt: "));
         Assert.Contains("c=MTH1W u=jsmith", log);
         Assert.Equal(1, lines.Count(l => l.StartsWith("vlogt: ")));

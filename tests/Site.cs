@@ -54,8 +54,8 @@ public sealed class Site : IDisposable
 
     public void Login(string browser, string user, string password, bool secondCourse = false)
     {
-        string[] lines = Main(browser, secondCourse ? "click cls2" : "show greet", "click login", "type usr " + user, "type pwd " + password, "click submit");
-        Assert.Contains("navigate: " + Url + "DMmain.html", lines);
+        string[] login = ["click login", "type usr " + user, "type pwd " + password, "click submit"];
+        Assert.Contains("navigate: " + Url + "DMmain.html", Main(browser, secondCourse ? ["click cls2", .. login] : login));
     }
 
     public static string Run(string dll, string dir, Dictionary<string, string> env, IEnumerable<string> input, params string[] args)

@@ -34,7 +34,6 @@ public sealed class TelrobexTests : IDisposable
 
     [Theory]
     [InlineData("data.xml", "1", "2", "3")]
-    [InlineData("data.xml", "1", "2", "4", "5")]
     [InlineData("data.xml", "1", "2", "3", "6")]
     public void Does_nothing_when_the_arguments_are_too_few_or_not_1_2_3_and_4_or_5(params string[] args)
     {

@@ -55,7 +55,6 @@ namespace System.Windows.Media.Animation
 
     public class DoubleAnimation : Timeline
     {
-        public double? From { get; set; }
         public double? To { get; set; }
     }
 

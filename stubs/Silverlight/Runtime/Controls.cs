@@ -163,8 +163,7 @@ namespace System.Windows.Controls
             while (root.VisualParent != null) { root = root.VisualParent; }
             foreach (RadioButton other in root.Descendants().OfType<RadioButton>().ToList())
             {
-                bool sameGroup = GroupName != null ? other.GroupName == GroupName : other.GroupName == null && other.VisualParent == VisualParent;
-                if (other != this && sameGroup) { other.IsChecked = false; }
+                if (other != this && other.GroupName == GroupName) { other.IsChecked = false; }
             }
             base.OnChecked();
         }
@@ -255,7 +254,7 @@ namespace System.Windows.Controls.Primitives
 
         internal virtual void OnClick()
         {
-            Click?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+            Click?.Invoke(this, new RoutedEventArgs());
         }
 
         internal void PerformClick()
@@ -279,13 +278,13 @@ namespace System.Windows.Controls.Primitives
                 if (isChecked == value) { return; }
                 isChecked = value;
                 if (value == true) { OnChecked(); }
-                else if (value == false) { Unchecked?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
+                else if (value == false) { Unchecked?.Invoke(this, new RoutedEventArgs()); }
             }
         }
 
         internal virtual void OnChecked()
         {
-            Checked?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+            Checked?.Invoke(this, new RoutedEventArgs());
         }
     }
 
@@ -303,7 +302,7 @@ namespace System.Windows.Controls.Primitives
                 if (value < -1 || value >= Items.Count) { throw new ArgumentOutOfRangeException(nameof(value)); }
                 if (selectedIndex == value) { return; }
                 selectedIndex = value;
-                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs { OriginalSource = this });
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
             }
         }
 

@@ -89,6 +89,6 @@ namespace System.Windows.Shapes
 
     public class Polyline : Shape
     {
-        public PointCollection Points { get; set; } = new PointCollection();
+        public PointCollection Points { get; } = new PointCollection();
     }
 }

@@ -18,7 +18,6 @@ namespace System.Windows
     }
 
     public enum Visibility { Visible, Collapsed }
-    public enum HorizontalAlignment { Left, Center, Right, Stretch }
     public enum VerticalAlignment { Top, Center, Bottom, Stretch }
     public enum TextAlignment { Center, Left, Right, Justify }
     public enum TextWrapping { Wrap, NoWrap }
@@ -65,7 +64,6 @@ namespace System.Windows
 
     public class RoutedEventArgs : EventArgs
     {
-        public object OriginalSource { get; internal set; }
     }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
@@ -109,7 +107,7 @@ namespace System.Windows
         // Routed events bubble from the element to its parents until one marks them handled.
         internal void RaiseMouseLeftButtonDown()
         {
-            MouseButtonEventArgs e = new MouseButtonEventArgs { OriginalSource = this };
+            MouseButtonEventArgs e = new MouseButtonEventArgs();
             for (UIElement el = this; el != null && !e.Handled; el = el.VisualParent)
             {
                 el.MouseLeftButtonDown?.Invoke(el, e);
@@ -118,15 +116,15 @@ namespace System.Windows
 
         internal void RaiseKeyDown(Key key)
         {
-            KeyEventArgs e = new KeyEventArgs { Key = key, OriginalSource = this };
+            KeyEventArgs e = new KeyEventArgs { Key = key };
             for (UIElement el = this; el != null && !e.Handled; el = el.VisualParent)
             {
                 el.KeyDown?.Invoke(el, e);
             }
         }
 
-        internal void RaiseMouseEnter() { MouseEnter?.Invoke(this, new MouseEventArgs { OriginalSource = this }); }
-        internal void RaiseMouseLeave() { MouseLeave?.Invoke(this, new MouseEventArgs { OriginalSource = this }); }
+        internal void RaiseMouseEnter() { MouseEnter?.Invoke(this, new MouseEventArgs()); }
+        internal void RaiseMouseLeave() { MouseLeave?.Invoke(this, new MouseEventArgs()); }
 
         // Height that the element takes in a stacked layout: its own, or else its content's.
         internal virtual double ContentHeight() { return 0; }
