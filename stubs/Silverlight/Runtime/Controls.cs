@@ -46,11 +46,6 @@ namespace System.Windows.Controls
         internal override IEnumerable<UIElement> VisualChildren { get { return Children; } }
 
         internal override void AddContent(object child) { Children.Add((UIElement)child); }
-
-        internal override double ContentHeight()
-        {
-            return Children.OfType<FrameworkElement>().Select(c => c.LaidOutHeight()).DefaultIfEmpty(0).Max();
-        }
     }
 
     public class StackPanel : Panel
@@ -90,8 +85,6 @@ namespace System.Windows.Controls
         }
 
         internal override void AddContent(object content) { Child = (UIElement)content; }
-
-        internal override double ContentHeight() { return (child as FrameworkElement)?.LaidOutHeight() ?? 0; }
     }
 
     public class TextBlock : FrameworkElement
@@ -134,8 +127,6 @@ namespace System.Windows.Controls
         }
 
         internal override void AddContent(object child) { Content = child; }
-
-        internal override double ContentHeight() { return (content as FrameworkElement)?.LaidOutHeight() ?? 0; }
     }
 
     public class UserControl : ContentControl
@@ -236,7 +227,7 @@ namespace System.Windows.Controls
         // The content's height less the viewer's own.
         public double ScrollableHeight
         {
-            get { return Math.Max(0, ((Content as FrameworkElement)?.LaidOutHeight() ?? 0) - (double.IsNaN(Height) ? 0 : Height)); }
+            get { return Math.Max(0, ContentHeight() - (double.IsNaN(Height) ? 0 : Height)); }
         }
 
         public void ScrollToVerticalOffset(double offset)

@@ -126,8 +126,11 @@ namespace System.Windows
         internal void RaiseMouseEnter() { MouseEnter?.Invoke(this, new MouseEventArgs()); }
         internal void RaiseMouseLeave() { MouseLeave?.Invoke(this, new MouseEventArgs()); }
 
-        // Height that the element takes in a stacked layout: its own, or else its content's.
-        internal virtual double ContentHeight() { return 0; }
+        // Height of the element's content when it has no Height of its own: its tallest child.
+        internal virtual double ContentHeight()
+        {
+            return VisualChildren.OfType<FrameworkElement>().Select(c => c.LaidOutHeight()).DefaultIfEmpty(0).Max();
+        }
     }
 
     public class ResourceDictionary : Dictionary<object, object>
