@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using Xunit;
 
 namespace DMsite.Tests;
@@ -25,16 +26,17 @@ public sealed class TelrobexTests : IDisposable
     }
 
     [Fact]
-    public void Decrypts_with_done_and_uses_the_default_passphrase_when_none_is_given()
+    public void Refuses_without_a_passphrase()
     {
         File.WriteAllText(Path.Combine(dir, "data.xml"), Xml);
-        Telrobex("data.xml", "1", "2", "3", "5");
-        Assert.Equal(Xml, Decrypt(Read("DMmain.txt"), "DEFAULT_PASSPHRASE_PLACEHOLDER"));
+        Assert.Equal((1, "telrobex: no passphrase given"), Failed("data.xml", "1", "2", "3", "5"));
+        Assert.Null(Read("DMmain.txt"));
     }
 
     [Theory]
     [InlineData("data.xml", "1", "2", "3")]
     [InlineData("data.xml", "1", "2", "3", "6")]
+    [InlineData("data.xml", "1", "2", "3", "5", "secret", "Done")]
     public void Does_nothing_when_the_arguments_are_too_few_or_not_1_2_3_and_4_or_5(params string[] args)
     {
         File.WriteAllText(Path.Combine(dir, "data.xml"), Xml);
@@ -43,14 +45,15 @@ public sealed class TelrobexTests : IDisposable
     }
 
     [Fact]
-    public void A_wrong_passphrase_writes_nothing()
+    public void A_wrong_passphrase_or_a_missing_file_fails_and_writes_nothing()
     {
         File.WriteAllText(Path.Combine(dir, "data.xml"), Xml);
         Telrobex("data.xml", "1", "2", "3", "5", "secret");
         string encrypted = Read("DMmain.txt");
         File.Move(Path.Combine(dir, "DMmain.txt"), Path.Combine(dir, "enc.data"));
-        Telrobex("enc.data", "1", "2", "3", "5", "wrong", "done");
+        Assert.Equal(1, Failed("enc.data", "1", "2", "3", "5", "wrong", "done").Item1);
         Assert.Null(Read("DMmain.txt"));
+        Assert.StartsWith("telrobex: ", Failed("missing.xml", "1", "2", "3", "5", "secret").Item2);
         Assert.Equal(Xml, Decrypt(encrypted, "secret"));
     }
 
@@ -61,6 +64,18 @@ public sealed class TelrobexTests : IDisposable
         File.Delete(Path.Combine(dir, "DMmain.txt"));
         Telrobex("enc.data", "1", "2", "3", "5", passphrase, "done");
         return Read("DMmain.txt");
+    }
+
+    // A run that fails: its exit code and the line it writes to standard error.
+    (int, string) Failed(params string[] args)
+    {
+        ProcessStartInfo psi = new("dotnet") { WorkingDirectory = dir, RedirectStandardError = true };
+        psi.ArgumentList.Add(Tool);
+        foreach (string a in args) { psi.ArgumentList.Add(a); }
+        using Process p = Process.Start(psi);
+        string error = p.StandardError.ReadToEnd().Trim();
+        p.WaitForExit();
+        return (p.ExitCode, error);
     }
 
     public void Dispose() => Directory.Delete(dir, true);

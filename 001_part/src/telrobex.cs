@@ -24,7 +24,7 @@ namespace telrobex
             if (newPassword != "") { 
                 myHash = Hashing.GetHashKey(newPassword);
             } else { 
-                myHash = Hashing.GetHashKey("DEFAULT_PASSPHRASE_PLACEHOLDER"); 
+                Console.Error.WriteLine("telrobex: no passphrase given"); Environment.ExitCode = 1; return;
             }
 
             fileName = args[0];
@@ -43,7 +43,7 @@ namespace telrobex
                   } else if (crypType == "done")
                   {
                      newString = Hashing.Decrypt(myHash, s);
-                  }
+                  } else { return; }
                   string fileWrite = "DMmain.txt";
                   if (callType == "4")
                   {
@@ -66,7 +66,7 @@ namespace telrobex
                   
                 }
             }
-            catch { }
+            catch (Exception e) { Console.Error.WriteLine("telrobex: " + e.Message); Environment.ExitCode = 1; }
             
         }
 
