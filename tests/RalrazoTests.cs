@@ -53,6 +53,18 @@ public class RalrazoTests(Site site)
         Assert.Equal("CLASS:   MTH-1W Instructor:   Jane Doe Term:   (70%) of Final Mark - knowledge(25%) application(25%) communication(25%) thinking(25%)", Shown(lines, "ttl"));
         Assert.Equal("78", Shown(lines, "mm"));
         Assert.Equal(4, Shown(lines, "mpl").Split(' ').Length);
+
+        site.Login(browser, "arivera", "plum", secondCourse: true);
+        lines = site.Page("ralrazo", "ralrazo.html?ENG2D", browser, "click btnterm", "show");
+        Assert.DoesNotContain(lines, l => l.StartsWith("error: "));
+        Assert.Equal("20,100 153,116 286,131", Shown(lines, "mpl"));
+    }
+
+    [Fact]
+    public void The_median_marker_is_on_the_middle_mark()
+    {
+        site.Login(browser, "arivera", "plum", secondCourse: true);
+        Assert.Contains("mmed.Margin: 149,112,0,0", site.Page("ralrazo", "ralrazo.html?ENG2D", browser, "show mmed"));
     }
 
     [Fact]
@@ -100,6 +112,7 @@ public class RalrazoTests(Site site)
 
     [Theory]
     [InlineData(false, "MTH1W", "alert: You need to login to the system first.")]
+    [InlineData(true, "ENG2D", "alert: You need to login to the system first.")]
     [InlineData(true, "NOCLASS", "alert: Invalid class ID.")]
     [InlineData(true, "", "alert: Invalid class ID.")]
     public void Refuses_without_a_login_or_a_readable_class(bool loggedIn, string classId, string alert)

@@ -74,13 +74,13 @@ namespace ralrazo {
         }
 
         private double getMed(double[] d) {
-            int n = Convert.ToInt32(d.Length / 2) - 1;
+            int n = Convert.ToInt32((d.Length - 1) / 2);
             if (n < 0) n = 0;
 
             return d[n];
         }
         private double getMedi(double[] d) {
-            int n = Convert.ToInt32(d.Length / 2) - 1;
+            int n = Convert.ToInt32((d.Length - 1) / 2);
             if (n < 0) n = 0;
 
             return n;
@@ -488,7 +488,7 @@ namespace ralrazo {
                         };
 
                 var tq = q.Skip(0).Take(1);
-                var mmed = from c in doc.Descendants(st) where c.Element("m").Value.Trim() != "" orderby Convert.ToInt32(c.Element("m").Value) descending select Convert.ToDouble(c.Element("m").Value);
+                var mmed = from c in doc.Descendants(st) where c.Element("m").Value.Trim() != "" orderby Convert.ToDouble(c.Element("m").Value) descending select Convert.ToDouble(c.Element("m").Value);
 
                 xrec.m = new double[mmed.Count()];
                 var la = 0;
@@ -501,13 +501,13 @@ namespace ralrazo {
                 }
                 if (xrec.m.Length > 0) {
                     xrec.m_a = xrec.m.Average();
-                    int n = xrec.m.Length / 2 - 1;
+                    int n = (xrec.m.Length - 1) / 2;
                     if (n < 0) n = 0;
                     xrec.m_m = xrec.m.ElementAt(n);
                     xrec.m_i = getIndex(xrec.m, tq.ElementAt(0).m);
                 }
                 if (c1 != "") {
-                    var kmed = from c in doc.Descendants(st) where c.Element("k").Value.Trim() != "" orderby Convert.ToInt32(c.Element("k").Value) descending select Convert.ToDouble(c.Element("k").Value);
+                    var kmed = from c in doc.Descendants(st) where c.Element("k").Value.Trim() != "" orderby Convert.ToDouble(c.Element("k").Value) descending select Convert.ToDouble(c.Element("k").Value);
                     xrec.k = new double[kmed.Count()];
                     la = 0;
                     for (int i = 0; i < kmed.Count(); i++) {
@@ -519,14 +519,14 @@ namespace ralrazo {
                     }
                     if (xrec.k.Length > 0) {
                         xrec.k_a = xrec.k.Average();
-                        int n = xrec.k.Length / 2 - 1;
+                        int n = (xrec.k.Length - 1) / 2;
                         if (n < 0) n = 0;
                         xrec.k_m = xrec.k.ElementAt(n);
                         xrec.k_i = getIndex(xrec.k, tq.ElementAt(0).k);
                     }
                 }
                 if (c2 != "") {
-                    var amed = from c in doc.Descendants(st) where c.Element("a").Value.Trim() != "" orderby Convert.ToInt32(c.Element("a").Value) descending select Convert.ToDouble(c.Element("a").Value);
+                    var amed = from c in doc.Descendants(st) where c.Element("a").Value.Trim() != "" orderby Convert.ToDouble(c.Element("a").Value) descending select Convert.ToDouble(c.Element("a").Value);
                     xrec.a = new double[amed.Count()];
                     la = 0;
                     for (int i = 0; i < amed.Count(); i++) {
@@ -538,14 +538,14 @@ namespace ralrazo {
                     }
                     if (xrec.a.Length > 0) {
                         xrec.a_a = xrec.a.Average();
-                        int n = xrec.a.Length / 2 - 1;
+                        int n = (xrec.a.Length - 1) / 2;
                         if (n < 0) n = 0;
                         xrec.a_m = xrec.a.ElementAt(n);
                         xrec.a_i = getIndex(xrec.a, tq.ElementAt(0).a);
                     }
                 }
                 if (c3 != "") {
-                    var cmed = from c in doc.Descendants(st) where c.Element("c").Value.Trim() != "" orderby Convert.ToInt32(c.Element("c").Value) descending select Convert.ToDouble(c.Element("c").Value);
+                    var cmed = from c in doc.Descendants(st) where c.Element("c").Value.Trim() != "" orderby Convert.ToDouble(c.Element("c").Value) descending select Convert.ToDouble(c.Element("c").Value);
                     xrec.c = new double[cmed.Count()];
                     la = 0;
                     for (int i = 0; i < cmed.Count(); i++) {
@@ -557,14 +557,14 @@ namespace ralrazo {
                     }
                     if (xrec.c.Length > 0) {
                         xrec.c_a = xrec.c.Average();
-                        int n = xrec.c.Length / 2 - 1;
+                        int n = (xrec.c.Length - 1) / 2;
                         if (n < 0) n = 0;
                         xrec.c_m = xrec.c.ElementAt(n);
                         xrec.c_i = getIndex(xrec.c, tq.ElementAt(0).c);
                     }
                 }
                 if (c4 != "") {
-                    var tmed = from c in doc.Descendants(st) where c.Element("t").Value.Trim() != "" orderby Convert.ToInt32(c.Element("t").Value) descending select Convert.ToDouble(c.Element("t").Value);
+                    var tmed = from c in doc.Descendants(st) where c.Element("t").Value.Trim() != "" orderby Convert.ToDouble(c.Element("t").Value) descending select Convert.ToDouble(c.Element("t").Value);
                     xrec.t = new double[tmed.Count()];
                     la = 0;
                     for (int i = 0; i < tmed.Count(); i++) {
@@ -576,7 +576,7 @@ namespace ralrazo {
                     }
                     if (xrec.t.Length > 0) {
                         xrec.t_a = xrec.t.Average();
-                        int n = xrec.t.Length / 2 - 1;
+                        int n = (xrec.t.Length - 1) / 2;
                         if (n < 0) n = 0;
                         xrec.t_m = xrec.t.ElementAt(n);
                         xrec.t_i = getIndex(xrec.t, tq.ElementAt(0).t);
@@ -618,7 +618,7 @@ namespace ralrazo {
                     }
                     if (xrec.m.Length > 0) {
                         xrec.m_a = xrec.m.Average();
-                        int n = xrec.m.Length / 2 - 1;
+                        int n = (xrec.m.Length - 1) / 2;
                         if (n < 0) n = 0;
                         xrec.m_m = xrec.m.ElementAt(n);
                         xrec.m_i = getIndex(xrec.m, tq.ElementAt(0).m);
@@ -636,7 +636,7 @@ namespace ralrazo {
                         }
                         if (xrec.k.Length > 0) {
                             xrec.k_a = xrec.k.Average();
-                            int n = xrec.k.Length / 2 - 1;
+                            int n = (xrec.k.Length - 1) / 2;
                             if (n < 0) n = 0;
                             xrec.k_m = xrec.k.ElementAt(n);
                             xrec.k_i = getIndex(xrec.k, tq.ElementAt(0).k);
@@ -655,7 +655,7 @@ namespace ralrazo {
                         }
                         if (xrec.a.Length > 0) {
                             xrec.a_a = xrec.a.Average();
-                            int n = xrec.a.Length / 2 - 1;
+                            int n = (xrec.a.Length - 1) / 2;
                             if (n < 0) n = 0;
                             xrec.a_m = xrec.a.ElementAt(n);
                             xrec.a_i = getIndex(xrec.a, tq.ElementAt(0).a);
@@ -674,7 +674,7 @@ namespace ralrazo {
                         }
                         if (xrec.c.Length > 0) {
                             xrec.c_a = xrec.c.Average();
-                            int n = xrec.c.Length / 2 - 1;
+                            int n = (xrec.c.Length - 1) / 2;
                             if (n < 0) n = 0;
                             xrec.c_m = xrec.c.ElementAt(n);
                             xrec.c_i = getIndex(xrec.c, tq.ElementAt(0).c);
@@ -693,7 +693,7 @@ namespace ralrazo {
                         }
                         if (xrec.t.Length > 0) {
                             xrec.t_a = xrec.t.Average();
-                            int n = xrec.t.Length / 2 - 1;
+                            int n = (xrec.t.Length - 1) / 2;
                             if (n < 0) n = 0;
                             xrec.t_m = xrec.t.ElementAt(n);
                             xrec.t_i = getIndex(xrec.t, tq.ElementAt(0).t);
@@ -787,7 +787,7 @@ namespace ralrazo {
 
             var tq = q.Skip(0).Take(1);
             st = "term";
-            var mmed = from c in doc.Descendants(st) where c.Element("m").Value.Trim() != "" orderby Convert.ToInt32(c.Element("m").Value) descending select Convert.ToDouble(c.Element("m").Value);
+            var mmed = from c in doc.Descendants(st) where c.Element("m").Value.Trim() != "" orderby Convert.ToDouble(c.Element("m").Value) descending select Convert.ToDouble(c.Element("m").Value);
             xrec.m = new double[mmed.Count()];
             int k = 0;
             int la;
@@ -800,13 +800,13 @@ namespace ralrazo {
             }
             if (xrec.m.Length > 0) {
                 xrec.m_a = xrec.m.Average();
-                int n = xrec.m.Length / 2 - 1;
+                int n = (xrec.m.Length - 1) / 2;
                 if (n < 0) n = 0;
                 xrec.m_m = xrec.m.ElementAt(n);
                 xrec.m_i = getIndex(xrec.m, tq.ElementAt(0).m);
             }
             if (c1 != "") {
-                var kmed = from c in doc.Descendants(st) where c.Element("k").Value.Trim() != "" orderby Convert.ToInt32(c.Element("k").Value) descending select Convert.ToDouble(c.Element("k").Value);
+                var kmed = from c in doc.Descendants(st) where c.Element("k").Value.Trim() != "" orderby Convert.ToDouble(c.Element("k").Value) descending select Convert.ToDouble(c.Element("k").Value);
                 xrec.k = new double[kmed.Count()];
                 k = 0;
                 for (la = 0; la < kmed.Count(); la++) {
@@ -818,7 +818,7 @@ namespace ralrazo {
                 }
                 if (xrec.k.Length > 0) {
                     xrec.k_a = xrec.k.Average();
-                    int n = xrec.k.Length / 2 - 1;
+                    int n = (xrec.k.Length - 1) / 2;
                     if (n < 0) n = 0;
                     xrec.k_m = xrec.k.ElementAt(n);
                     xrec.k_i = getIndex(xrec.k, tq.ElementAt(0).k);
@@ -826,7 +826,7 @@ namespace ralrazo {
                 }
             }
             if (c2 != "") {
-                var amed = from c in doc.Descendants(st) where c.Element("a").Value.Trim() != "" orderby Convert.ToInt32(c.Element("a").Value) descending select Convert.ToDouble(c.Element("a").Value);
+                var amed = from c in doc.Descendants(st) where c.Element("a").Value.Trim() != "" orderby Convert.ToDouble(c.Element("a").Value) descending select Convert.ToDouble(c.Element("a").Value);
                 xrec.a = new double[amed.Count()];
                 k = 0;
                 for (la = 0; la < amed.Count(); la++) {
@@ -838,14 +838,14 @@ namespace ralrazo {
                 }
                 if (xrec.a.Length > 0) {
                     xrec.a_a = xrec.a.Average();
-                    int n = xrec.a.Length / 2 - 1;
+                    int n = (xrec.a.Length - 1) / 2;
                     if (n < 0) n = 0;
                     xrec.a_m = xrec.a.ElementAt(n);
                     xrec.a_i = getIndex(xrec.a, tq.ElementAt(0).a);
                 }
             }
             if (c3 != "") {
-                var cmed = from c in doc.Descendants(st) where c.Element("c").Value.Trim() != "" orderby Convert.ToInt32(c.Element("c").Value) descending select Convert.ToDouble(c.Element("c").Value);
+                var cmed = from c in doc.Descendants(st) where c.Element("c").Value.Trim() != "" orderby Convert.ToDouble(c.Element("c").Value) descending select Convert.ToDouble(c.Element("c").Value);
                 xrec.c = new double[cmed.Count()];
                 k = 0;
                 for (la = 0; la < cmed.Count(); la++) {
@@ -857,14 +857,14 @@ namespace ralrazo {
                 }
                 if (xrec.c.Length > 0) {
                     xrec.c_a = xrec.c.Average();
-                    int n = xrec.c.Length / 2 - 1;
+                    int n = (xrec.c.Length - 1) / 2;
                     if (n < 0) n = 0;
                     xrec.c_m = xrec.c.ElementAt(n);
                     xrec.c_i = getIndex(xrec.c, tq.ElementAt(0).c);
                 }
             }
             if (c4 != "") {
-                var tmed = from c in doc.Descendants(st) where c.Element("t").Value.Trim() != "" orderby Convert.ToInt32(c.Element("t").Value) descending select Convert.ToDouble(c.Element("t").Value);
+                var tmed = from c in doc.Descendants(st) where c.Element("t").Value.Trim() != "" orderby Convert.ToDouble(c.Element("t").Value) descending select Convert.ToDouble(c.Element("t").Value);
                 xrec.t = new double[tmed.Count()];
                 k = 0;
 
@@ -877,7 +877,7 @@ namespace ralrazo {
                 }
                 if (xrec.t.Length > 0) {
                     xrec.t_a = xrec.t.Average();
-                    int n = xrec.t.Length / 2 - 1;
+                    int n = (xrec.t.Length - 1) / 2;
                     if (n < 0) n = 0;
                     xrec.t_m = xrec.t.ElementAt(n);
                     xrec.t_i = getIndex(xrec.t, tq.ElementAt(0).t);
@@ -925,6 +925,12 @@ namespace ralrazo {
             }
             gr.Margin = new Thickness(20, 0, 0, 0);
             lbtest.ItemsSource = getTests();
+            if (myuserid == "") {
+                btntest.IsEnabled = false;
+                btnterm.IsEnabled = false;
+                HtmlPage.Window.Alert("You need to login to the system first.");
+                return;
+            }
             if (myttype == 0) {
                 xrec.tt = "exam";
             }
