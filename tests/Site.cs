@@ -28,14 +28,14 @@ public sealed class Site : IDisposable
         EncryptMain();
         foreach (string dir in Directory.GetDirectories(Folder))
         {
-            Run(Dll("001_part/src", "telrobex"), dir, null, null, "bwteach.xml", "1", "2", "3", "4", Passphrase);
+            Run(Dll("telrobex", "telrobex"), dir, null, null, "bwteach.xml", "1", "2", "3", "4", Passphrase);
         }
         server = Start(Dll("stubs/SiteServer", "SiteServer"), Temp, new() { ["SITESERVER_STATE"] = State }, Folder, Url, "DMlogkey");
         Assert.StartsWith("serving", server.StandardOutput.ReadLine());
     }
 
     public void EncryptMain() =>
-        Run(Dll("001_part/src", "telrobex"), Folder, null, null, "DMmain.xml", "1", "2", "3", "5", Passphrase);
+        Run(Dll("telrobex", "telrobex"), Folder, null, null, "DMmain.xml", "1", "2", "3", "5", Passphrase);
 
     public static string Dll(string project, string name) =>
         Path.Combine(Root, project, "bin", Config, "net10.0", name + ".dll");
@@ -45,9 +45,8 @@ public sealed class Site : IDisposable
 
     public string[] Page(string app, string page, string browser, params string[] actions)
     {
-        string project = app == "DMmainSA" ? "002_Project1DM7main/src/DMmainSA" : app == "DMmarksRpt" ? "003_DMmarksRpt/src/DMmarksRpt" : "004_ralrazo/src/ralrazo";
         return Run(Dll("stubs/SilverlightHost", "SilverlightHost"), Temp, new() { ["SILVERLIGHT_ISOSTORE"] = browser },
-            actions, Dll(project, app), Url + page).Split('\n', StringSplitOptions.RemoveEmptyEntries);
+            actions, Dll(app, app), Url + page).Split('\n', StringSplitOptions.RemoveEmptyEntries);
     }
 
     public string[] Main(string browser, params string[] actions) => Page("DMmainSA", "DMmain.html", browser, actions);

@@ -7,7 +7,7 @@ public sealed class TelrobexTests : IDisposable
 {
     const string Xml = "<main><title>Jane Doe</title></main>";
     readonly string dir = Directory.CreateTempSubdirectory("telrobex-").FullName;
-    static readonly string Tool = Site.Dll("001_part/src", "telrobex");
+    static readonly string Tool = Site.Dll("telrobex", "telrobex");
 
     string Telrobex(params string[] args) => Site.Run(Tool, dir, null, null, args);
     string Read(string name) => File.Exists(Path.Combine(dir, name)) ? File.ReadAllText(Path.Combine(dir, name)) : null;
