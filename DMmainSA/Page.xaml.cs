@@ -53,7 +53,7 @@ namespace DMmainSA
                 new DownloadStringCompletedEventHandler(wc_DownloadStringCompleted);
             wc.OpenReadCompleted +=
                 new OpenReadCompletedEventHandler(this.wc_OpenReadCompleted);
-            // 4 retrieve data
+            // retrieve data
             System.Random rand1 = new System.Random();
             int rannbr1 = rand1.Next(0, 1000000);
             string addno1 = rannbr1.ToString(); 
@@ -106,7 +106,6 @@ namespace DMmainSA
             {
                 byte[] keyBytes = Hashing.GetHashKey("DATA_FILE_PASSPHRASE_PLACEHOLDER");
                 this.dcode = 1;
-                // 6
                 if (!(e.Error != null || e.Result == null))
                 {
                     try
@@ -126,7 +125,6 @@ namespace DMmainSA
             }
             else if (this.dcode == 1)
             {
-                // 5
                 this.dcode = 0;
                 byte[] keyBytes = Hashing.GetHashKey("DATA_FILE_PASSPHRASE_PLACEHOLDER");
 
@@ -185,7 +183,6 @@ namespace DMmainSA
                     }
                 }
                 if (!(bool)this.cls1.IsChecked && !(bool)this.cls2.IsChecked && !(bool)this.cls3.IsChecked && !(bool)this.cls4.IsChecked && !(bool)this.cls5.IsChecked && !(bool)this.cls6.IsChecked) { this.cls1.IsChecked = true; }
-                // 7
                 // thoughts
                 try
                 {
@@ -233,7 +230,6 @@ namespace DMmainSA
                 DateTimeFormatInfo dtfInfo = new DateTimeFormatInfo();
                 month.Text = dtfInfo.GetMonthName(DateTime.Now.Month) + " " + this.doc.Element("main").Element("cap2").Value;
                 month2.Text = month.Text;
-                // 9
                 em = this.doc.Element("main").Element("em").Value;
                 email.Text = em;
                 try
@@ -244,7 +240,6 @@ namespace DMmainSA
                 catch { }
                 this.cdate.Text = DateTime.Now.DayOfWeek.ToString().Substring(0, 3) + "";
                 this.cdate.Text = this.cdate.Text + DateTime.Now.ToString(", MMM dd");
-                // 10
                 try
                 {
                     string dt = this.doc.Element("main").Element("schlogo").Value.Replace(".gif", ".png");
@@ -255,7 +250,6 @@ namespace DMmainSA
                     }
                 }
                 catch { }
-                // 11
                 int ist = 0;
                 DateTime thisday1 = DateTime.Now;
                 ist = thisday1.Month - 1;
@@ -365,7 +359,6 @@ namespace DMmainSA
                     this.cls3.Visibility = Visibility.Collapsed;
                     this.cls2.Visibility = Visibility.Collapsed;
                 }
-                // 12
                 int lmm = DateTime.Now.Month;
                 int ldd = DateTime.Now.Day;// example = 0416
                 string clndr = string.Format("{0:00}{1:00}", lmm, ldd);
@@ -398,7 +391,6 @@ namespace DMmainSA
                     this.month2.TextAlignment = TextAlignment.Center;
                 }
 
-                // 13
                 try
                 {
                     if (this.doc.Element("main").Element("title").Value == username.Text && this.doc.Element("main").Element("admin").Value != "")
@@ -456,7 +448,7 @@ namespace DMmainSA
             }
             else if (this.dcode == 3)
             {
-                // 15 log
+                // log
                 try
                 {
                     HtmlPage.Window.Alert("HH");
@@ -465,7 +457,7 @@ namespace DMmainSA
             }
             else if (this.dcode == 4)
             {
-                // 16 view log
+                // view log
                 try
                 {
                     string randomkey = this.doc.Element("main").Element("vlog").Attribute("k").Value.Trim();
@@ -494,7 +486,7 @@ namespace DMmainSA
             }
             else if (this.dcode == 5)
             {
-                //17 thought download
+                // thought download
                 string[] dthou = null;
                 if (e.Result.IndexOf("<?xml") >= 0)
                 {
