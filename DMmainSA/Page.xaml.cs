@@ -178,7 +178,7 @@ namespace DMmainSA
                     catch
                     {
                         this.cls1.IsChecked = true;
-                        classid = ((string)cls1.Content).ToString().Replace("-", "");
+                        classid = ((string)cls1.Content).Replace("-", "");
                         classndx = 0;
                     }
                 }
@@ -186,8 +186,8 @@ namespace DMmainSA
                 // thoughts
                 try
                 {
-                    string qs = HttpUtility.HtmlDecode(this.doc.Element("main").Element("tht").Element("qt").Value.ToString());
-                    string aus = HttpUtility.HtmlDecode(this.doc.Element("main").Element("tht").Element("auth").Value.ToString());
+                    string qs = HttpUtility.HtmlDecode(this.doc.Element("main").Element("tht").Element("qt").Value);
+                    string aus = HttpUtility.HtmlDecode(this.doc.Element("main").Element("tht").Element("auth").Value);
                     this.glbqt = qs;
                     this.glbauth = aus;
                     this.thoughtt.Text = qs;
@@ -238,7 +238,7 @@ namespace DMmainSA
                     termno = this.doc.Element("main").Element("courses").Attribute("t").Value;
                 }
                 catch { }
-                this.cdate.Text = DateTime.Now.DayOfWeek.ToString().Substring(0, 3) + "";
+                this.cdate.Text = DateTime.Now.DayOfWeek.ToString().Substring(0, 3);
                 this.cdate.Text = this.cdate.Text + DateTime.Now.ToString(", MMM dd");
                 try
                 {
@@ -250,9 +250,7 @@ namespace DMmainSA
                     }
                 }
                 catch { }
-                int ist = 0;
-                DateTime thisday1 = DateTime.Now;
-                ist = thisday1.Month - 1;
+                int ist = DateTime.Now.Month - 1;
                 string txx = "";
                 string txd = "";
                 string txy = "";
@@ -433,7 +431,7 @@ namespace DMmainSA
                 catch { }
                 try
                 {
-                    string th007 = this.doc.Element("main").Element("rt").Value.ToString().Trim();
+                    string th007 = this.doc.Element("main").Element("rt").Value.Trim();
                     if (th007 != "" && this.thoughtt.Text == "" && this.thoughta.Text == "")
                     {
                         this.dcode = 5;
@@ -631,7 +629,6 @@ namespace DMmainSA
         private void BTNmarks_MouseEnter(object sender, MouseEventArgs e)
         {
             XElement ufnef = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(5);
-            string stru = ufnef.Element("u").Value;
             this.blndate.Text = ufnef.Element("d").Value.Trim();
             if (this.blndate.Text != "")
             {
@@ -677,7 +674,7 @@ namespace DMmainSA
         private void cls3_Checked(object sender, RoutedEventArgs e)
         {
             // store current class in local area
-            classid = ((string)((RadioButton)(sender)).Content).ToString().Replace("-", "");
+            classid = ((string)((RadioButton)(sender)).Content).Replace("-", "");
             if (((RadioButton)(sender)).Name == "cls1") { classndx = 0; }
             else if (((RadioButton)(sender)).Name == "cls2") { classndx = 1; }
             else if (((RadioButton)(sender)).Name == "cls3") { classndx = 2; }
@@ -723,7 +720,7 @@ namespace DMmainSA
         private void doPopup(string s)
         {
             // popup new window
-            string thisW = HtmlPage.Window.Eval("screen.width").ToString(); ;
+            string thisW = HtmlPage.Window.Eval("screen.width").ToString();
             int thisH0d = Convert.ToInt32(HtmlPage.Window.Eval("screen.height")) - 30;
             string thisH = thisH0d.ToString();
             string attribs = "width=" + thisW + ",height=" + thisH + ",scrollbars=yes,menubar=no,toolbar=no,location=no,status=no,top=0,left=0";
@@ -731,12 +728,12 @@ namespace DMmainSA
             double rdmno = Math.Floor((double)random1.Next(10000));
             string ss1 = rdmno.ToString();
             string ss2 = "popup" + ss1;
-            ScriptObject win1 = (ScriptObject)HtmlPage.Window;
+            ScriptObject win1 = HtmlPage.Window;
             object[] args = new object[3];
             args[0] = s;
             args[1] = ss2;
             args[2] = attribs;
-            var x = win1.Invoke("doPopup", args);
+            win1.Invoke("doPopup", args);
         }
         private string getParm(string v, string s1)
         {
@@ -746,7 +743,7 @@ namespace DMmainSA
             for (int gnx = 0; gnx < maxsd; gnx++)
             {
                 int x = msd[gnx].IndexOf('=');
-                if (x >= 0 && msd[gnx].Substring(0, x) == v && x >= 0) { return msd[gnx].Substring(x + 1); }
+                if (x >= 0 && msd[gnx].Substring(0, x) == v) { return msd[gnx].Substring(x + 1); }
             }
             return "";
         }
@@ -799,12 +796,12 @@ namespace DMmainSA
             string ss1 = rdmno.ToString();
             string ss2 = "popup" + ss1;
             pgurl = "mpv" + cd + ".htm?me=" + avu + "&h=" + ah + "&w=" + aw + "&a=" + aa;
-            ScriptObject win1 = (ScriptObject)HtmlPage.Window;
+            ScriptObject win1 = HtmlPage.Window;
             object[] args = new object[3];
             args[0] = pgurl;
             args[1] = ss2;
             args[2] = attribs;
-            var x = win1.Invoke("doPopup", args);
+            win1.Invoke("doPopup", args);
         }
 
         private void BTNlinks_Click(object sender, RoutedEventArgs e)
@@ -914,7 +911,7 @@ namespace DMmainSA
         }
         private void cpwd_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            int thisW = Convert.ToInt32(HtmlPage.Window.Eval("screen.width").ToString()); ;
+            int thisW = Convert.ToInt32(HtmlPage.Window.Eval("screen.width").ToString());
             int thisH = Convert.ToInt32(HtmlPage.Window.Eval("screen.height").ToString());
             int atl = 150;
             int aln = 200;
@@ -938,12 +935,12 @@ namespace DMmainSA
             double rdmno = Math.Floor((double)random1.Next(10000));
             string ss1 = rdmno.ToString();
             string ss2 = "popup" + ss1;
-            ScriptObject win1 = (ScriptObject)HtmlPage.Window;
+            ScriptObject win1 = HtmlPage.Window;
             object[] args = new object[3];
             args[0] = pgurl;
             args[1] = ss2;
             args[2] = attribs;
-            var results = win1.Invoke("doPopup", args);
+            win1.Invoke("doPopup", args);
         }
     }
 }

@@ -57,7 +57,7 @@ namespace DMmarksRpt
                 return;
             }
 
-            wc.DownloadStringAsync(new Uri(classid + "/bwteach.txt?" + new Random().Next(0, 1000000).ToString(), UriKind.Relative));
+            wc.DownloadStringAsync(new Uri(classid + "/bwteach.txt?" + new Random().Next(0, 1000000), UriKind.Relative));
         }
 
         string myuserid;
@@ -111,7 +111,7 @@ namespace DMmarksRpt
             if (uid == "") return;
 
             var xx = doc.Descendants("id")
-                .Where(c => c.Attribute("u").Value.ToString() == myuserid)
+                .Where(c => c.Attribute("u").Value == myuserid)
                     .Select(c => c.Element("tests"));
 
             try
@@ -297,13 +297,13 @@ namespace DMmarksRpt
                     tt6.Text = x4wtpst + "\r\n(" + x4wt + "%)";
                     tt7.Text = x5wtpst + "\r\n(" + x5wt + "%)";
 
-                    (((rpt1.Children.Last() as DMmhControl).hDate as StackPanel).Children).Add(tt1);
-                    (((rpt1.Children.Last() as DMmhControl).hDesc as StackPanel).Children).Add(tt2);
-                    (((rpt1.Children.Last() as DMmhControl).hk as StackPanel).Children).Add(tt3);
-                    (((rpt1.Children.Last() as DMmhControl).ha as StackPanel).Children).Add(tt4);
-                    (((rpt1.Children.Last() as DMmhControl).hc as StackPanel).Children).Add(tt5);
-                    (((rpt1.Children.Last() as DMmhControl).ht as StackPanel).Children).Add(tt6);
-                    (((rpt1.Children.Last() as DMmhControl).hm as StackPanel).Children).Add(tt7);
+                    (rpt1.Children.Last() as DMmhControl).hDate.Children.Add(tt1);
+                    (rpt1.Children.Last() as DMmhControl).hDesc.Children.Add(tt2);
+                    (rpt1.Children.Last() as DMmhControl).hk.Children.Add(tt3);
+                    (rpt1.Children.Last() as DMmhControl).ha.Children.Add(tt4);
+                    (rpt1.Children.Last() as DMmhControl).hc.Children.Add(tt5);
+                    (rpt1.Children.Last() as DMmhControl).ht.Children.Add(tt6);
+                    (rpt1.Children.Last() as DMmhControl).hm.Children.Add(tt7);
 
                     var xt1 = d2.Descendants("t1")
                                 .Select(c => new testrec
@@ -396,13 +396,13 @@ namespace DMmarksRpt
                     tt6.Text = x4wtpst + "\r\n(" + x4wt + "%)";
                     tt7.Text = x5wtpst + "\r\n(" + x5wt + "%)";
 
-                    (((rpt1.Children.Last() as DMmhControl).hDate as StackPanel).Children).Add(tt1);
-                    (((rpt1.Children.Last() as DMmhControl).hDesc as StackPanel).Children).Add(tt2);
-                    (((rpt1.Children.Last() as DMmhControl).hk as StackPanel).Children).Add(tt3);
-                    (((rpt1.Children.Last() as DMmhControl).ha as StackPanel).Children).Add(tt4);
-                    (((rpt1.Children.Last() as DMmhControl).hc as StackPanel).Children).Add(tt5);
-                    (((rpt1.Children.Last() as DMmhControl).ht as StackPanel).Children).Add(tt6);
-                    (((rpt1.Children.Last() as DMmhControl).hm as StackPanel).Children).Add(tt7);
+                    (rpt1.Children.Last() as DMmhControl).hDate.Children.Add(tt1);
+                    (rpt1.Children.Last() as DMmhControl).hDesc.Children.Add(tt2);
+                    (rpt1.Children.Last() as DMmhControl).hk.Children.Add(tt3);
+                    (rpt1.Children.Last() as DMmhControl).ha.Children.Add(tt4);
+                    (rpt1.Children.Last() as DMmhControl).hc.Children.Add(tt5);
+                    (rpt1.Children.Last() as DMmhControl).ht.Children.Add(tt6);
+                    (rpt1.Children.Last() as DMmhControl).hm.Children.Add(tt7);
 
                     var xt2 = d2.Descendants("t2")
                                 .Select(c => new testrec
@@ -495,13 +495,13 @@ namespace DMmarksRpt
                     tt6.Text = x4wtpst + "\r\n(" + x4wt + "%)";
                     tt7.Text = x5wtpst + "\r\n(" + x5wt + "%)";
 
-                    (((rpt1.Children.Last() as DMmhControl).hDate as StackPanel).Children).Add(tt1);
-                    (((rpt1.Children.Last() as DMmhControl).hDesc as StackPanel).Children).Add(tt2);
-                    (((rpt1.Children.Last() as DMmhControl).hk as StackPanel).Children).Add(tt3);
-                    (((rpt1.Children.Last() as DMmhControl).ha as StackPanel).Children).Add(tt4);
-                    (((rpt1.Children.Last() as DMmhControl).hc as StackPanel).Children).Add(tt5);
-                    (((rpt1.Children.Last() as DMmhControl).ht as StackPanel).Children).Add(tt6);
-                    (((rpt1.Children.Last() as DMmhControl).hm as StackPanel).Children).Add(tt7);
+                    (rpt1.Children.Last() as DMmhControl).hDate.Children.Add(tt1);
+                    (rpt1.Children.Last() as DMmhControl).hDesc.Children.Add(tt2);
+                    (rpt1.Children.Last() as DMmhControl).hk.Children.Add(tt3);
+                    (rpt1.Children.Last() as DMmhControl).ha.Children.Add(tt4);
+                    (rpt1.Children.Last() as DMmhControl).hc.Children.Add(tt5);
+                    (rpt1.Children.Last() as DMmhControl).ht.Children.Add(tt6);
+                    (rpt1.Children.Last() as DMmhControl).hm.Children.Add(tt7);
 
                     var xt3 = d2.Descendants("t3")
                                 .Select(c => new testrec
@@ -604,13 +604,13 @@ namespace DMmarksRpt
                     tt6c.Text = x4wtpst + "\r\n(" + x4wt + "%)";
                     tt7c.Text = x5wtpst + "\r\n(" + x5wt + "%)";
 
-                    (((rpt1.Children.Last() as DMmhControl).hDate as StackPanel).Children).Add(tt1c);
-                    (((rpt1.Children.Last() as DMmhControl).hDesc as StackPanel).Children).Add(tt2c);
-                    (((rpt1.Children.Last() as DMmhControl).hk as StackPanel).Children).Add(tt3c);
-                    (((rpt1.Children.Last() as DMmhControl).ha as StackPanel).Children).Add(tt4c);
-                    (((rpt1.Children.Last() as DMmhControl).hc as StackPanel).Children).Add(tt5c);
-                    (((rpt1.Children.Last() as DMmhControl).ht as StackPanel).Children).Add(tt6c);
-                    (((rpt1.Children.Last() as DMmhControl).hm as StackPanel).Children).Add(tt7c);
+                    (rpt1.Children.Last() as DMmhControl).hDate.Children.Add(tt1c);
+                    (rpt1.Children.Last() as DMmhControl).hDesc.Children.Add(tt2c);
+                    (rpt1.Children.Last() as DMmhControl).hk.Children.Add(tt3c);
+                    (rpt1.Children.Last() as DMmhControl).ha.Children.Add(tt4c);
+                    (rpt1.Children.Last() as DMmhControl).hc.Children.Add(tt5c);
+                    (rpt1.Children.Last() as DMmhControl).ht.Children.Add(tt6c);
+                    (rpt1.Children.Last() as DMmhControl).hm.Children.Add(tt7c);
 
                 var xtt1 = (from c in doc.Descendants("id")
                             where (c.Attribute("u").Value == uid)
@@ -719,13 +719,13 @@ namespace DMmarksRpt
                     tt6d.Text = x4wtpst + "\r\n(" + x4wt + "%)";
                     tt7d.Text = x5wtpst + "\r\n(" + x5wt + "%)";
 
-                    ((rpt1.Children.Last() as DMmhControl).hDate as StackPanel).Children.Add(tt1d);
-                    ((rpt1.Children.Last() as DMmhControl).hDesc as StackPanel).Children.Add(tt2d);
-                    ((rpt1.Children.Last() as DMmhControl).hk as StackPanel).Children.Add(tt3d);
-                    ((rpt1.Children.Last() as DMmhControl).ha as StackPanel).Children.Add(tt4d);
-                    ((rpt1.Children.Last() as DMmhControl).hc as StackPanel).Children.Add(tt5d);
-                    ((rpt1.Children.Last() as DMmhControl).ht as StackPanel).Children.Add(tt6d);
-                    ((rpt1.Children.Last() as DMmhControl).hm as StackPanel).Children.Add(tt7d);
+                    (rpt1.Children.Last() as DMmhControl).hDate.Children.Add(tt1d);
+                    (rpt1.Children.Last() as DMmhControl).hDesc.Children.Add(tt2d);
+                    (rpt1.Children.Last() as DMmhControl).hk.Children.Add(tt3d);
+                    (rpt1.Children.Last() as DMmhControl).ha.Children.Add(tt4d);
+                    (rpt1.Children.Last() as DMmhControl).hc.Children.Add(tt5d);
+                    (rpt1.Children.Last() as DMmhControl).ht.Children.Add(tt6d);
+                    (rpt1.Children.Last() as DMmhControl).hm.Children.Add(tt7d);
 
                     for (int i = 0; i < xtt2.Count(); i++)
                     {
@@ -818,13 +818,13 @@ namespace DMmarksRpt
                     tt6e.Text = x4wtpst + "\r\n(" + x4wt + "%)";
                     tt7e.Text = x5wtpst + "\r\n(" + x5wt + "%)";
 
-                    ((rpt1.Children.Last() as DMmhControl).hDate as StackPanel).Children.Add(tt1e);
-                    ((rpt1.Children.Last() as DMmhControl).hDesc as StackPanel).Children.Add(tt2e);
-                    ((rpt1.Children.Last() as DMmhControl).hk as StackPanel).Children.Add(tt3e);
-                    ((rpt1.Children.Last() as DMmhControl).ha as StackPanel).Children.Add(tt4e);
-                    ((rpt1.Children.Last() as DMmhControl).hc as StackPanel).Children.Add(tt5e);
-                    ((rpt1.Children.Last() as DMmhControl).ht as StackPanel).Children.Add(tt6e);
-                    ((rpt1.Children.Last() as DMmhControl).hm as StackPanel).Children.Add(tt7e);
+                    (rpt1.Children.Last() as DMmhControl).hDate.Children.Add(tt1e);
+                    (rpt1.Children.Last() as DMmhControl).hDesc.Children.Add(tt2e);
+                    (rpt1.Children.Last() as DMmhControl).hk.Children.Add(tt3e);
+                    (rpt1.Children.Last() as DMmhControl).ha.Children.Add(tt4e);
+                    (rpt1.Children.Last() as DMmhControl).hc.Children.Add(tt5e);
+                    (rpt1.Children.Last() as DMmhControl).ht.Children.Add(tt6e);
+                    (rpt1.Children.Last() as DMmhControl).hm.Children.Add(tt7e);
 
                     List<DMmdet> dmtt3 = new List<DMmdet>();
 

@@ -74,13 +74,13 @@ namespace ralrazo {
         }
 
         private double getMed(double[] d) {
-            int n = Convert.ToInt32((d.Length - 1) / 2);
+            int n = (d.Length - 1) / 2;
             if (n < 0) n = 0;
 
             return d[n];
         }
         private double getMedi(double[] d) {
-            int n = Convert.ToInt32((d.Length - 1) / 2);
+            int n = (d.Length - 1) / 2;
             if (n < 0) n = 0;
 
             return n;
@@ -908,7 +908,7 @@ namespace ralrazo {
             }
 
             try {
-                doc = XDocument.Parse(((Hashing.Decrypt(key, e.Result)).ToString()));
+                doc = XDocument.Parse(Hashing.Decrypt(key, e.Result));
             }
             catch {
                 doc = null;
@@ -948,7 +948,7 @@ namespace ralrazo {
 
             List<ttype> li = new List<ttype>();
 
-            var t1q1 = from c in doc.Descendants("id") where ((object)c.Attribute("u").Value).ToString() == myuserid select c.Element("tests");
+            var t1q1 = from c in doc.Descendants("id") where c.Attribute("u").Value == myuserid select c.Element("tests");
             try {
                 d2 = XDocument.Parse(t1q1.ElementAt(0).ToString());
             }
@@ -956,10 +956,10 @@ namespace ralrazo {
                 myuserid = "";
                 return null;
             }
-            var t1q = from d in d2.Descendants("t1") select new ttype { tt = "t1", date = ((object)d.Element("date").Value).ToString(), description = ((object)d.Element("desc").Value).ToString() };
-            var t2q = from d in d2.Descendants("t2") select new ttype { tt = "t2", date = ((object)d.Element("date").Value).ToString(), description = ((object)d.Element("desc").Value).ToString() };
-            var t3q = from d in d2.Descendants("t3") select new ttype { tt = "t3", date = ((object)d.Element("date").Value).ToString(), description = ((object)d.Element("desc").Value).ToString() };
-            var examq = from c in doc.Descendants("id") where ((object)c.Attribute("u").Value).ToString() == myuserid && c.Element("exam").Value != "" select new ttype { tt = "exam", date = DateTime.Now.ToString(), description = "Final Exam" };
+            var t1q = from d in d2.Descendants("t1") select new ttype { tt = "t1", date = d.Element("date").Value, description = d.Element("desc").Value };
+            var t2q = from d in d2.Descendants("t2") select new ttype { tt = "t2", date = d.Element("date").Value, description = d.Element("desc").Value };
+            var t3q = from d in d2.Descendants("t3") select new ttype { tt = "t3", date = d.Element("date").Value, description = d.Element("desc").Value };
+            var examq = from c in doc.Descendants("id") where c.Attribute("u").Value == myuserid && c.Element("exam").Value != "" select new ttype { tt = "exam", date = DateTime.Now.ToString(), description = "Final Exam" };
 
 
             for (int i = 0; i < t1q.Count(); i++) li.Add(t1q.ElementAt(i));
@@ -1057,9 +1057,9 @@ namespace ralrazo {
             xb = 20;
             yb = 280;
 
-            spredx = Convert.ToInt32(gridw / ms1.d.Length);
+            spredx = gridw / ms1.d.Length;
             spredy = gridh / 100;
-            gridw = Convert.ToInt32(Convert.ToInt32(spredx) * Convert.ToInt32(ms1.d.Length) + Convert.ToInt32(xb));
+            gridw = Convert.ToInt32(spredx) * ms1.d.Length + xb;
 
             try {
                 if (ds1.d.Length > 1) {

@@ -102,8 +102,7 @@ namespace telrobex
                             csEncrypt.FlushFinalBlock();
                             csEncrypt.Close();
 
-                            string returnString = Convert.ToBase64String(msEncrypt.ToArray());
-                            return returnString;
+                            return Convert.ToBase64String(msEncrypt.ToArray());
 
                         }
                     }
