@@ -34,7 +34,7 @@ namespace telrobex
                 using (StreamReader sr = File.OpenText(fileName))
                 {
                   string s = sr.ReadToEnd();
-                  string newXML;
+                  string newFile;
                   string newString = "";
                   sr.Close();
                   if (crypType == "")
@@ -52,13 +52,13 @@ namespace telrobex
 
                   if (fileName.IndexOf(@"\") >= 0)
                     {
-                      newXML = Path.GetDirectoryName(fileName) + @"\" + fileWrite;
-                      newXML = newXML.Replace(@"\\", @"\");
+                      newFile = Path.GetDirectoryName(fileName) + @"\" + fileWrite;
+                      newFile = newFile.Replace(@"\\", @"\");
                     } else
                     {
-                      newXML = fileWrite;
+                      newFile = fileWrite;
                     }
-                  using (StreamWriter sw = File.CreateText(newXML))
+                  using (StreamWriter sw = File.CreateText(newFile))
                     {
                       sw.Write(newString);
                       sw.Close();    
@@ -97,8 +97,8 @@ namespace telrobex
                     {
                         using (CryptoStream csEncrypt = new CryptoStream(msEncrypt, myAes.CreateEncryptor(), CryptoStreamMode.Write))
                         {
-                            byte[] encrypted = System.Text.Encoding.UTF8.GetBytes(dataToEncrypt);
-                            csEncrypt.Write(encrypted, 0, encrypted.Length);
+                            byte[] plainBytes = System.Text.Encoding.UTF8.GetBytes(dataToEncrypt);
+                            csEncrypt.Write(plainBytes, 0, plainBytes.Length);
                             csEncrypt.FlushFinalBlock();
                             csEncrypt.Close();
 
