@@ -146,10 +146,10 @@ namespace DMmainSA
                 if ((string)this.cls2.Content == "") { this.cls2.Opacity = 0; this.cls2.Visibility = Visibility.Collapsed; }
                 if ((string)this.cls1.Content == "") { this.cls1.Opacity = 0; this.cls1.Visibility = Visibility.Collapsed; }
                 // handle from web page - this is initial load
-                string ath = HtmlPage.Window.Eval("location.href").ToString();
-                int indof = ath.IndexOf('?') + 1;
+                string href = HtmlPage.Window.Eval("location.href").ToString();
+                int indof = href.IndexOf('?') + 1;
                 string clsndx = "";
-                if (indof > 0) { clsndx = ath.Substring(indof); }
+                if (indof > 0) { clsndx = href.Substring(indof); }
                 if (clsndx != "")
                 {
                     try
@@ -251,42 +251,42 @@ namespace DMmainSA
                 }
                 catch { }
                 int ist = DateTime.Now.Month - 1;
-                string txx = "";
-                string txd = "";
-                string txy = "";
+                string picDefault = "";
+                string picPath = "";
+                string monthPic = "";
                 try
                 {
-                    txx = this.doc.Element("main").Element("pics").Attribute("df").Value;
+                    picDefault = this.doc.Element("main").Element("pics").Attribute("df").Value;
                 }
                 catch { }
                 try
                 {
-                    txd = this.doc.Element("main").Element("pics").Attribute("pb").Value;
+                    picPath = this.doc.Element("main").Element("pics").Attribute("pb").Value;
                 }
                 catch { }
                 try
                 {
-                    txy = this.doc.Element("main").Element("pics").Elements("pic").ElementAt(ist).Value;
+                    monthPic = this.doc.Element("main").Element("pics").Elements("pic").ElementAt(ist).Value;
                 }
                 catch { }
-                if (txx != "")
+                if (picDefault != "")
                 {
-                    txd = txd + txx;
+                    picPath = picPath + picDefault;
                 }
-                else if (txy != "")
+                else if (monthPic != "")
                 {
-                    txd = txd + txy;
+                    picPath = picPath + monthPic;
                 }
                 else
                 {
-                    txd = "images/DMmypic.jpg";
+                    picPath = "images/DMmypic.jpg";
                 }
-                txd = txd.Replace("\"", "");
-                BitmapImage bix = new BitmapImage(new Uri(txd, UriKind.RelativeOrAbsolute));
-                Image yass = new Image();
-                yass.Source = bix;
+                picPath = picPath.Replace("\"", "");
+                BitmapImage bix = new BitmapImage(new Uri(picPath, UriKind.RelativeOrAbsolute));
+                Image picture = new Image();
+                picture.Source = bix;
                 this.mypic.Children.Clear();
-                this.mypic.Children.Add(yass);
+                this.mypic.Children.Add(picture);
                 this.mypic.Visibility = Visibility.Visible;
                 this.mypic.Opacity = 100;
                 int clsNudge = 0;
@@ -431,11 +431,11 @@ namespace DMmainSA
                 catch { }
                 try
                 {
-                    string th007 = this.doc.Element("main").Element("rt").Value.Trim();
-                    if (th007 != "" && this.thoughtt.Text == "" && this.thoughta.Text == "")
+                    string thoughtUrl = this.doc.Element("main").Element("rt").Value.Trim();
+                    if (thoughtUrl != "" && this.thoughtt.Text == "" && this.thoughta.Text == "")
                     {
                         this.dcode = 5;
-                        wc.DownloadStringAsync(new Uri(th007));
+                        wc.DownloadStringAsync(new Uri(thoughtUrl));
                     }
                     else
                     {
@@ -521,7 +521,7 @@ namespace DMmainSA
         {
             string s = "";
             string pskey = "";
-            string thishour = "";
+            string logUrl = "";
             this.sblogout.Begin();
             this.cls1.Focus();
             if (this.usr.Text == "" || this.pwd.Password == "") { return; }
@@ -570,13 +570,13 @@ namespace DMmainSA
                 }
                 try
                 {
-                    thishour = this.doc.Element("main").Element("log").Value;
+                    logUrl = this.doc.Element("main").Element("log").Value;
                 }
                 catch { }
-                if (thishour != "" && thisuser != this.tid)
+                if (logUrl != "" && thisuser != this.tid)
                 {
                     dcode = 3;
-                    wc.DownloadStringAsync(new Uri(thishour + "&c=" + this.classid + "&u=" + thisuser, UriKind.RelativeOrAbsolute));
+                    wc.DownloadStringAsync(new Uri(logUrl + "&c=" + this.classid + "&u=" + thisuser, UriKind.RelativeOrAbsolute));
                 }
                 // reload page
                 try
@@ -605,8 +605,8 @@ namespace DMmainSA
         {
             if (this.doc.Element("main").Element("title").Value != username.Text)
             {
-                XElement ufnef = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(6);
-                string stru = ufnef.Element("u").Value;
+                XElement button = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(6);
+                string stru = button.Element("u").Value;
                 stru = stru.Replace("`", "&");
                 doPopup(stru);
             }
@@ -620,19 +620,19 @@ namespace DMmainSA
         {
             if (this.doc.Element("main").Element("title").Value != username.Text)
             {
-                XElement ufnef = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(5);
-                string stru = ufnef.Element("u").Value;
+                XElement button = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(5);
+                string stru = button.Element("u").Value;
                 stru = stru.Replace("`", "&");
                 doPopup(stru);
             }
         }
         private void BTNmarks_MouseEnter(object sender, MouseEventArgs e)
         {
-            XElement ufnef = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(5);
-            this.blndate.Text = ufnef.Element("d").Value.Trim();
+            XElement button = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(5);
+            this.blndate.Text = button.Element("d").Value.Trim();
             if (this.blndate.Text != "")
             {
-                this.blndesc.Text = ufnef.Element("t").Value;
+                this.blndesc.Text = button.Element("t").Value;
                 this.blndesc.Text = this.blndesc.Text + " ";
                 this.spcmark.Opacity = 1;
                 this.sbmark.Begin();
@@ -671,7 +671,7 @@ namespace DMmainSA
             HtmlPage.Window.Eval("location.href='" + jsq(HtmlPage.Window.Eval("location.href").ToString()) + "'");
         }
 
-        private void cls3_Checked(object sender, RoutedEventArgs e)
+        private void cls_Checked(object sender, RoutedEventArgs e)
         {
             // store current class in local area
             classid = ((string)((RadioButton)(sender)).Content).Replace("-", "");
@@ -691,15 +691,15 @@ namespace DMmainSA
             }
         }
 
-        private void cls3_Unchecked(object sender, RoutedEventArgs e)
+        private void cls_Unchecked(object sender, RoutedEventArgs e)
         {
 
         }
 
         private void BTNoutline_Click(object sender, RoutedEventArgs e)
         {
-            XElement ufnef = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(0);
-            string stru = ufnef.Element("u").Value;
+            XElement button = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(0);
+            string stru = button.Element("u").Value;
             stru = stru.Replace("`", "&");
             if (stru != "" && stru != "#")
             {
@@ -709,8 +709,8 @@ namespace DMmainSA
 
         private void BTNhomework_Click(object sender, RoutedEventArgs e)
         {
-            XElement ufnef = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(1);
-            string stru = ufnef.Element("u").Value;
+            XElement button = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(1);
+            string stru = button.Element("u").Value;
             stru = stru.Replace("`", "&");
             if (stru != "" && stru != "#")
             {
@@ -747,7 +747,7 @@ namespace DMmainSA
             }
             return "";
         }
-        private void doPopup2(string s, int cd) // cd = window code, 1=video, 2=audio 
+        private void doMediaPopup(string s, int cd) // cd = window code, 1=video, 2=audio 
         {
             int atl = 200;
             int aln = 110;
@@ -806,8 +806,8 @@ namespace DMmainSA
 
         private void BTNlinks_Click(object sender, RoutedEventArgs e)
         {
-            XElement ufnef = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(3);
-            string stru = ufnef.Element("u").Value;
+            XElement button = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(3);
+            string stru = button.Element("u").Value;
             stru = stru.Replace("`", "&");
             if (stru != "" && stru != "#")
             {
@@ -817,8 +817,8 @@ namespace DMmainSA
 
         private void BTMcorrections_Click(object sender, RoutedEventArgs e)
         {
-            XElement ufnef = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(2);
-            string stru = ufnef.Element("u").Value;
+            XElement button = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(2);
+            string stru = button.Element("u").Value;
             stru = stru.Replace("`", "&");
             if (stru != "" && stru != "#")
             {
@@ -827,30 +827,30 @@ namespace DMmainSA
         }
         private void BTNav_Click(object sender, RoutedEventArgs e)
         {
-            XElement ufnef = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(4);
-            string stru = ufnef.Element("u").Value;
+            XElement button = this.doc.Element("main").Element("courses").Elements("course").ElementAt(classndx).Elements("b").ElementAt(4);
+            string stru = button.Element("u").Value;
             string gts = ""; // media type
             stru = stru.Replace("`", "&");
             if (stru != "" && stru != "#")
             {
                 if (HtmlPage.BrowserInformation.Name.IndexOf("Microsoft Internet Explorer") >= 0)
                 {
-                    doPopup2(stru, 1); return;
+                    doMediaPopup(stru, 1); return;
                 }
-                int thp9 = stru.IndexOf('?');
-                if (thp9 >= 0)
+                int queryAt = stru.IndexOf('?');
+                if (queryAt >= 0)
                 {
-                    gts = stru.Substring(0, thp9);
+                    gts = stru.Substring(0, queryAt);
                 }
                 else
                 {
                     gts = stru;
                 }
-                int th999 = gts.LastIndexOf('.');
-                if (th999 >= 0)
+                int dotAt = gts.LastIndexOf('.');
+                if (dotAt >= 0)
                 {
-                    string th9991 = gts.Substring(th999 + 1);
-                    if (th9991 == "wmv" || th9991 == "wma" || th9991 == "asf" || th9991 == "mp3" ) { doPopup2(stru, 2); return; }
+                    string extension = gts.Substring(dotAt + 1);
+                    if (extension == "wmv" || extension == "wma" || extension == "asf" || extension == "mp3" ) { doMediaPopup(stru, 2); return; }
                 }
                 else
                 {
