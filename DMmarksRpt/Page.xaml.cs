@@ -110,19 +110,19 @@ namespace DMmarksRpt
         {
             if (uid == "") return;
 
-            var xx = doc.Descendants("id")
+            var tests = doc.Descendants("id")
                 .Where(c => c.Attribute("u").Value == myuserid)
                     .Select(c => c.Element("tests"));
 
             try
             {
-                d2 = XDocument.Parse(xx.ElementAt(0).ToString());
+                d2 = XDocument.Parse(tests.ElementAt(0).ToString());
 
                 var v1 = d2.Descendants("t1s").Select(c => c.Attribute("v").Value);
                 var v2 = d2.Descendants("t2s").Select(c => c.Attribute("v").Value);
                 var v3 = d2.Descendants("t3s").Select(c => c.Attribute("v").Value);
                
-                var xc = doc.Descendants("id")
+                var records = doc.Descendants("id")
                     .Where(c => c.Attribute("u").Value == uid)
                     .Select(c => new
                     {
@@ -137,20 +137,20 @@ namespace DMmarksRpt
 
                 try //set global values
                 {
-                    xrec.n = xc.ElementAt(0).fn + " " + xc.ElementAt(0).ln;
+                    xrec.n = records.ElementAt(0).fn + " " + records.ElementAt(0).ln;
                     xrec.u = uid;
-                    xrec.cl = xc.ElementAt(0).cl;
-                    xrec.tn = xc.ElementAt(0).tfn + " " + xc.ElementAt(0).tln;
-                    xrec.tid = xc.ElementAt(0).tu;
-                    xrec.pwd = xc.ElementAt(0).pwd;
+                    xrec.cl = records.ElementAt(0).cl;
+                    xrec.tn = records.ElementAt(0).tfn + " " + records.ElementAt(0).tln;
+                    xrec.tid = records.ElementAt(0).tu;
+                    xrec.pwd = records.ElementAt(0).pwd;
                 }
                 catch { }
 
-                ln.Text = xc.ElementAt(0).ln;
-                fn.Text = ", " + xc.ElementAt(0).fn;
+                ln.Text = records.ElementAt(0).ln;
+                fn.Text = ", " + records.ElementAt(0).fn;
                 cl.Text = xrec.cl;
-                tln.Text = xc.ElementAt(0).tln;
-                tfn.Text = xc.ElementAt(0).tfn;
+                tln.Text = records.ElementAt(0).tln;
+                tfn.Text = records.ElementAt(0).tfn;
                 lblc.Text = "Class: ";
                 lbli.Text = "Instructor: ";
                 stud.Opacity = 1;
