@@ -277,17 +277,17 @@ namespace ralrazo {
 
             var q1 = (sender as ListBox).SelectedItem as ttype;
 
-            var cl1 = q1.date;
-            var cl2 = q1.tt;
+            var date = q1.date;
+            var tt = q1.tt;
 
             sptest.Opacity = 0;
             glbtype = 0;
 
-            glbtest = cl2;
-            glbdate = cl1;
+            glbtest = tt;
+            glbdate = date;
             btnlogin.IsEnabled = true;
             btnlogout.IsEnabled = true;
-            processTest(classid, myuserid, cl2, cl1);
+            processTest(classid, myuserid, tt, date);
         }
 
         #endregion
@@ -885,8 +885,8 @@ namespace ralrazo {
             }
             xrec.tt = "Term";
 
-            string s8 = doc.Element("smarks").Element("ttls").Elements("ttl").ElementAt(3).Attribute("p").Value;
-            xrec.tt_tn = "(" + s8 + "%) of Final Mark" + ((c2 == "" && c3 == "" && c4 == "") ? "" : " - " + s1 + "(" + c1 + "%)\r\n")
+            string termPercent = doc.Element("smarks").Element("ttls").Elements("ttl").ElementAt(3).Attribute("p").Value;
+            xrec.tt_tn = "(" + termPercent + "%) of Final Mark" + ((c2 == "" && c3 == "" && c4 == "") ? "" : " - " + s1 + "(" + c1 + "%)\r\n")
                 + ((c2 == "") ? "" : s2 + "(" + c2 + "%) ")
                 + ((c3 == "") ? "" : s3 + "(" + c3 + "%) ")
                 + ((c4 == "") ? "" : s4 + "(" + c4 + "%)");
@@ -1173,11 +1173,11 @@ namespace ralrazo {
                 gr.Children.Add(p1);
                 glbGridlines = true;
 
-                string c1 = "", s2 = "", s3 = "", s4 = "";
+                string s1 = "", s2 = "", s3 = "", s4 = "";
 
                 try {
-                    c1 = doc.Element("smarks").Element("thdet").Element("k").Attribute("wt").Value;
-                    kchk1.Content = c1.Substring(0, 1).ToUpper() + c1.Substring(1) + " (" + c1.Substring(0, 1).ToUpper() + ")";
+                    s1 = doc.Element("smarks").Element("thdet").Element("k").Attribute("wt").Value;
+                    kchk1.Content = s1.Substring(0, 1).ToUpper() + s1.Substring(1) + " (" + s1.Substring(0, 1).ToUpper() + ")";
                 }
                 catch {
                 }
@@ -1199,7 +1199,7 @@ namespace ralrazo {
                 }
                 catch {
                 }
-                if (c1 != "" && s2 != "") {
+                if (s1 != "" && s2 != "") {
                     kchk1.Visibility = Visibility.Visible;
                     achk1.Visibility = Visibility.Visible;
                 }
