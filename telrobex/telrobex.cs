@@ -53,7 +53,7 @@ namespace telrobex
                   if (fileName.IndexOf(@"\") >= 0)
                     {
                       newFile = Path.GetDirectoryName(fileName) + @"\" + fileWrite;
-                      newFile = newFile.Replace(@"\\", @"\");
+                      newFile = newFile.Replace(@"\\" + fileWrite, @"\" + fileWrite);
                     } else
                     {
                       newFile = fileWrite;
@@ -111,7 +111,7 @@ namespace telrobex
 
             public static string Decrypt(byte[] key, string encryptedString)
             {
-                AesManaged myAes = new AesManaged();
+                using AesManaged myAes = new AesManaged();
                 byte[] encryptedByteArray = Convert.FromBase64String(encryptedString);
 
                 myAes.Key = key;
