@@ -127,6 +127,7 @@ namespace DMmainSA
             {
                 this.dcode = 0;
                 byte[] keyBytes = Hashing.GetHashKey("DATA_FILE_PASSPHRASE_PLACEHOLDER");
+                if (e.Error != null) { return; }
 
                 this.doc = XDocument.Parse(Hashing.Decrypt(keyBytes, e.Result));
                 XElement cf = this.doc.Element("main").Element("courses");
@@ -226,6 +227,7 @@ namespace DMmainSA
                 else
                 {
                     this.cntr2.Visibility = Visibility.Collapsed;
+                    dcode = -1;
                 }
                 DateTimeFormatInfo dtfInfo = new DateTimeFormatInfo();
                 month.Text = dtfInfo.GetMonthName(DateTime.Now.Month) + " " + this.doc.Element("main").Element("cap2").Value;
@@ -485,6 +487,7 @@ namespace DMmainSA
             else if (this.dcode == 5)
             {
                 // thought download
+                if (e.Error != null) { dcode = -1; return; }
                 string[] dthou = null;
                 if (e.Result.IndexOf("<?xml") >= 0)
                 {
@@ -507,6 +510,7 @@ namespace DMmainSA
         }
         private void login_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            if (wc.IsBusy) { return; }
             this.sblogin.Begin();
             dcode = 0;
             this.usr.Text = "";
@@ -553,7 +557,11 @@ namespace DMmainSA
                     username.Text = "LOGIN ERROR!";
                 }
             }
-            catch { }
+            catch
+            {
+                this.greet.Text = "";
+                username.Text = "LOGIN ERROR!";
+            }
             if (pwd.Password.Equals(pskey))
             {
                 // save user id to site isolated storage
@@ -851,6 +859,7 @@ namespace DMmainSA
                 {
                     string extension = gts.Substring(dotAt + 1);
                     if (extension == "wmv" || extension == "wma" || extension == "asf" || extension == "mp3" ) { doMediaPopup(stru, 2); return; }
+                    HtmlPage.Window.Eval("location.href='" + jsq(stru) + "'");
                 }
                 else
                 {

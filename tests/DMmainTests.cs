@@ -35,20 +35,21 @@ public class DMmainTests(Site site)
     {
         int first = int.Parse(Main("show").Single(l => l.StartsWith("cntrn: ")).Substring(7));
         Assert.Contains("cntrn: " + (first + 1).ToString("000000"), Main("show"));
-        string xml = File.ReadAllText(Path.Combine(site.Folder, "DMmain.xml"));
-        try
-        {
-            File.WriteAllText(Path.Combine(site.Folder, "DMmain.xml"), xml.Replace("<qt>Learning never exhausts the mind.</qt>", "<qt></qt>").Replace("<auth>Leonardo da Vinci</auth>", "<auth></auth>"));
-            site.EncryptMain();
-            string[] lines = Main("show");
-            string thought = lines.Single(l => l.StartsWith("thoughtt: ")).Substring(10) + "^" + lines.Single(l => l.StartsWith("thoughta: ")).Substring(10);
-            Assert.Contains(thought, File.ReadAllLines(Path.Combine(site.Folder, "thoughts.txt")));
-        }
-        finally
-        {
-            File.WriteAllText(Path.Combine(site.Folder, "DMmain.xml"), xml);
-            site.EncryptMain();
-        }
+        string[] lines = site.Edited("DMmain.xml", NoThought, () => Main("show"));
+        string thought = lines.Single(l => l.StartsWith("thoughtt: ")).Substring(10) + "^" + lines.Single(l => l.StartsWith("thoughta: ")).Substring(10);
+        Assert.Contains(thought, File.ReadAllLines(Path.Combine(site.Folder, "thoughts.txt")));
+    }
+
+    static string NoThought(string xml) =>
+        xml.Replace("<qt>Learning never exhausts the mind.</qt>", "<qt></qt>").Replace("<auth>Leonardo da Vinci</auth>", "<auth></auth>");
+
+    [Fact]
+    public void A_missing_data_or_class_file_is_no_error_and_fails_the_login_with_a_message()
+    {
+        Assert.DoesNotContain(site.Page("DMmainSA", "MTH1W/DMmain.html", browser, "show"), l => l.StartsWith("error: "));
+        string[] lines = site.Edited("DMmain.xml", xml => xml.Replace("MTH-1W", "MTH-9Z"),
+            () => Main("click login", "type usr jsmith", "type pwd apple", "click submit", "show username"));
+        Assert.Contains("username.Text: LOGIN ERROR!", lines);
     }
 
     [Fact]
@@ -112,6 +113,13 @@ public class DMmainTests(Site site)
     }
 
     [Fact]
+    public void Audio_video_that_is_no_media_file_opens_in_the_window()
+    {
+        Assert.Contains("navigate: " + Site.Url + "ENG2D/reading.htm",
+            site.Edited("DMmain.xml", xml => xml.Replace("media/poem.mp3", "ENG2D/reading.htm"), () => Main("click cls2", "click BTNav")));
+    }
+
+    [Fact]
     public void Hovering_shows_the_buttons_notes_in_place_of_the_thought()
     {
         string[] lines = Main("enter BTNlinks", "show thoughtt", "show thoughta", "leave BTNlinks", "show thoughtt", "enter BTNmarks", "show");
@@ -136,6 +144,16 @@ public class DMmainTests(Site site)
         string log = lines.First(l => l.StartsWith("vlogt: "));
         Assert.Contains("c=MTH1W u=jsmith", log);
         Assert.Equal(1, lines.Count(l => l.StartsWith("vlogt: ")));
+
+        // neither a site without a counter nor a failed thought download keeps it shut
+        Func<string, string>[] edits = [xml => xml.Replace("<cntr>" + Site.Url + "counter</cntr>", "<cntr></cntr>"),
+            xml => NoThought(xml).Replace(Site.Url + "thought<", Site.Url + "nothought<")];
+        foreach (Func<string, string> edit in edits)
+        {
+            lines = site.Edited("DMmain.xml", edit, () => Main("click vlog", "show"));
+            Assert.DoesNotContain(lines, l => l.StartsWith("error: "));
+            Assert.Contains(lines, l => l.StartsWith("vlogt: ") && l.Contains("c=MTH1W u=jsmith"));
+        }
     }
 
     [Fact]

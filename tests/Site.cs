@@ -25,17 +25,35 @@ public sealed class Site : IDisposable
             Directory.CreateDirectory(Path.GetDirectoryName(copy));
             File.Copy(file, copy);
         }
-        EncryptMain();
+        Encrypt("DMmain.xml");
         foreach (string dir in Directory.GetDirectories(Folder))
         {
-            Run(Dll("telrobex", "telrobex"), dir, null, null, "bwteach.xml", "1", "2", "3", "4", Passphrase);
+            Encrypt(Path.Combine(Path.GetFileName(dir), "bwteach.xml"));
         }
         server = Start(Dll("stubs/SiteServer", "SiteServer"), Temp, new() { ["SITESERVER_STATE"] = State }, Folder, Url, "DMlogkey");
         Assert.StartsWith("serving", server.StandardOutput.ReadLine());
     }
 
-    public void EncryptMain() =>
-        Run(Dll("telrobex", "telrobex"), Folder, null, null, "DMmain.xml", "1", "2", "3", "5", Passphrase);
+    // telrobex writes DMmain.txt or bwteach.txt beside the site's XML file.
+    void Encrypt(string file) => Run(Dll("telrobex", "telrobex"), Path.GetDirectoryName(Path.Combine(Folder, file)), null, null,
+        Path.GetFileName(file), "1", "2", "3", file == "DMmain.xml" ? "5" : "4", Passphrase);
+
+    // Runs with one of the site's XML files changed by edit, then puts it back.
+    public string[] Edited(string file, Func<string, string> edit, Func<string[]> run)
+    {
+        string path = Path.Combine(Folder, file), xml = File.ReadAllText(path);
+        try
+        {
+            File.WriteAllText(path, edit(xml));
+            Encrypt(file);
+            return run();
+        }
+        finally
+        {
+            File.WriteAllText(path, xml);
+            Encrypt(file);
+        }
+    }
 
     public static string Dll(string project, string name) =>
         Path.Combine(Root, project, "bin", Config, "net10.0", name + ".dll");
