@@ -854,7 +854,13 @@ namespace DMmarksRpt
                 catch { }
             }
 
-            catch { }
+            catch
+            {
+                PgUp.IsEnabled = false;
+                PgDn.IsEnabled = false;
+
+                HtmlPage.Window.Alert("You need to login to the system first.");
+            }
         }
 
         private void PgUp_Click(object sender, RoutedEventArgs e)

@@ -41,6 +41,7 @@ public class DMmarksRptTests(Site site)
 
     [Theory]
     [InlineData(false, "MTH1W", "alert: You need to login to the system first.")]
+    [InlineData(true, "ENG2D", "alert: You need to login to the system first.")]
     [InlineData(true, "NOCLASS", "alert: Invalid class ID.")]
     [InlineData(true, "", "alert: Invalid class ID.")]
     public void Refuses_without_a_login_or_a_readable_class(bool loggedIn, string classId, string alert)
