@@ -314,7 +314,7 @@ namespace ralrazo {
 
                     kpl.Points.Add(q);
                 }
-                if (ds.d.Length <= ds.mi) return;
+                if (ds.d.Length <= ds.mi || ds.mi < 0) return;
 
                 myk.Margin = new Thickness(xb + ds.mi * spredx - mym.Width / 2, yb - ds.d[ds.mi] * spredy - mym.Height / 2, 0, 0);
                 kmed.Margin = new Thickness(xb + getMedi(ds.d) * spredx - mym.Width / 2, yb - getMed(ds.d) * spredy - mym.Height / 2, 0, 0);
@@ -332,7 +332,7 @@ namespace ralrazo {
 
                     apl.Points.Add(q);
                 }
-                if (ds.d.Length <= ds.mi) return;
+                if (ds.d.Length <= ds.mi || ds.mi < 0) return;
 
                 mya.Margin = new Thickness(xb + ds.mi * spredx - mym.Width / 2, yb - ds.d[ds.mi] * spredy - mym.Height / 2, 0, 0);
                 amed.Margin = new Thickness(xb + getMedi(ds.d) * spredx - mym.Width / 2, yb - getMed(ds.d) * spredy - mym.Height / 2, 0, 0);
@@ -351,7 +351,7 @@ namespace ralrazo {
 
                     cpl.Points.Add(q);
                 }
-                if (ds.d.Length <= ds.mi) return;
+                if (ds.d.Length <= ds.mi || ds.mi < 0) return;
 
                 myc.Margin = new Thickness(xb + ds.mi * spredx - mym.Width / 2, yb - ds.d[ds.mi] * spredy - mym.Height / 2, 0, 0);
                 cmed.Margin = new Thickness(xb + getMedi(ds.d) * spredx - mym.Width / 2, yb - getMed(ds.d) * spredy - mym.Height / 2, 0, 0);
@@ -370,7 +370,7 @@ namespace ralrazo {
 
                     tpl.Points.Add(q);
                 }
-                if (ds.d.Length <= ds.mi) return;
+                if (ds.d.Length <= ds.mi || ds.mi < 0) return;
 
                 myt.Margin = new Thickness(xb + ds.mi * spredx - mym.Width / 2, yb - ds.d[ds.mi] * spredy - mym.Height / 2, 0, 0);
                 tmed.Margin = new Thickness(xb + getMedi(ds.d) * spredx - mym.Width / 2, yb - getMed(ds.d) * spredy - mym.Height / 2, 0, 0);
@@ -587,6 +587,7 @@ namespace ralrazo {
             }
             catch {
                 isError = true;
+                xrec.m = new double[0];
             }
             if (st != "exam" || isError) {
                 if (st != "exam") {

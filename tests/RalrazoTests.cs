@@ -78,6 +78,12 @@ public class RalrazoTests(Site site)
         Assert.Equal([null, " K", null], shows.Select(s => Shown(s, "lgnk")));
         Assert.Equal("Thinking (T) [ ]", Shown(lines, "tchk1"));
 
+        // a category the student has no mark in keeps its box, and the other categories theirs
+        lines = site.Edited("MTH1W/bwteach.xml", xml => xml.Replace("<desc>Quiz 1</desc><k>73</k><a>74</a>", "<desc>Quiz 1</desc><k>73</k><a></a>"),
+            () => Graph("click btntest", "select lbtest 0", "show"));
+        Assert.Equal("Knowledge (K) [ ]", Shown(lines, "kchk1"));
+        Assert.Equal("Application (A) [ ]", Shown(lines, "achk1"));
+
         site.Login(browser, "arivera", "plum", secondCourse: true);
         lines = site.Page("ralrazo", "ralrazo.html?ENG2D", browser, "show");
         Assert.NotNull(Shown(lines, "cchk1"));
@@ -108,6 +114,11 @@ public class RalrazoTests(Site site)
         Assert.NotNull(Shown(Graph("show"), "absentp"));
         site.Login(browser, "mlee", "pear");
         Assert.Null(Shown(Graph("show"), "absentp"));
+
+        site.Login(browser, "jsmith", "apple");
+        string[] lines = site.Edited("MTH1W/bwteach.xml", xml => xml.Replace("<exam><k>62</k><a>64</a><c>61</c><t>65</t><m>63</m></exam>", "<exam />"), () => Graph("show"));
+        Assert.DoesNotContain(lines, l => l.StartsWith("error: "));
+        Assert.NotNull(Shown(lines, "absentp"));
     }
 
     [Theory]
