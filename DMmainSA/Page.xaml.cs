@@ -859,12 +859,8 @@ namespace DMmainSA
                 {
                     string extension = gts.Substring(dotAt + 1);
                     if (extension == "wmv" || extension == "wma" || extension == "asf" || extension == "mp3" ) { doMediaPopup(stru, 2); return; }
-                    HtmlPage.Window.Eval("location.href='" + jsq(stru) + "'");
                 }
-                else
-                {
-                    HtmlPage.Window.Eval("location.href='" + jsq(stru) + "'");
-                }
+                HtmlPage.Window.Eval("location.href='" + jsq(stru) + "'");
             }
         }
 
